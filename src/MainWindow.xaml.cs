@@ -538,7 +538,7 @@ namespace our_r_er1_make
                 commandline += " \"" + 库路径 + "syscalls_sam3.c.o\"";
                 commandline += " \"" + common.temp编译路径 + "\\DevConfig.cpp.o\"";
                 commandline += " \"" + common.temp编译路径 + "\\Main.cpp.o\"";
-                commandline += " -Wl,--end-group -lm -gcc ";
+                commandline += " -Wl,--end-group -lm -lgcc ";
                 command = common.程序所在路径 + @"\BuildTool\bin\arm-none-eabi-gcc.exe";
 
 
