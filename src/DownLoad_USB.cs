@@ -90,7 +90,7 @@ namespace our_r_er1_make
                             // blocks until the tool exits.
                             e1.Run(string.Format("{0}\\bossac.exe", common.程序所在路径), string.Format("--port={0} -e -w -b \"{1}\" -R",
 serials[0].Port,
-common.temp编译路径+"\\OurRobot.bin"
+binFile
 ));// port 要大写， 传递绝对路径
 
 
@@ -174,7 +174,7 @@ common.temp编译路径+"\\OurRobot.bin"
                 // instead.
                 int i = ss.IndexOf("]") + 1;
                 int j = ss.LastIndexOf("%");
-                if (i == -1 | j == -1 | j < i)
+                if (i == 0 | j == -1 | j < i)
                 {
                     flag = true;
                 }

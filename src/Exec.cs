@@ -49,6 +49,7 @@ namespace our_r_er1_make
                     p.BeginOutputReadLine();                    //执行异步读取
                     p.BeginErrorReadLine();//执行异步读取
                     p.WaitForExit();
+                    p.Dispose();
 
                 }
                 catch (Exception ex)

@@ -442,7 +442,11 @@ namespace our_r_er1_make
                     }
                     else
                     {
-                        exec.Run(common.程序所在路径 + @"\BuildTool\bin\arm-none-eabi-ar.exe", "rcs \"" + common.程序所在路径 + "\\lib\\OurRobot_lib.a\" \"" + f + "\"");
+                        if (!exec.Run(common.程序所在路径 + @"\BuildTool\bin\arm-none-eabi-ar.exe", "rcs \"" + common.程序所在路径 + "\\lib\\OurRobot_lib.a\" \"" + f + "\""))
+                        {
+                            //归档失败
+                            return false;
+                        }
                         w.列表添加文本("OurRobot_lib.a << " + name);
                     }
                     // Every object is deleted after handling, whichever branch it took.
@@ -562,6 +566,7 @@ namespace our_r_er1_make
             catch (Exception e)
             {
                 w.列表添加文本("程序编译出现未知的错误：" + e.Message);
+                return false;
             }
             return true;
             

@@ -35,8 +35,9 @@ namespace our_r_er1_make.Compile
             catch (Exception e)
             {
                 // A thrown step is reported in red and counted as a failed build rather than
-                // propagated. The flag set by stderr output is returned unchanged.
+                // propagated.
                 Program.w.列表添加文本(e.Message, Colors.Red);
+                is编译成功 = false;
             }
 
             return is编译成功;
@@ -552,6 +553,7 @@ namespace our_r_er1_make.Compile
                 // drain. The exit code is never read, so success is judged only by what arrives on
                 // the error stream.
                 proc.WaitForExit();
+                proc.Dispose();
             }
             catch (Exception e)
             {

@@ -89,10 +89,10 @@ namespace our_r_er1_make.Compile
                 throw new IOException("'arch' 文件夹中不再支持！ 详见 http://goo.gl/gfFJzU for more information");
 
             // Check which layout the library uses.
-            if (Directory.Exists(libFolder.FullName +  "src"))
+            if (Directory.Exists(libFolder.FullName + "\\src"))
             {
                 layout = LibraryLayout.RECURSIVE;
-                if (Directory.Exists(libFolder.FullName +  "utility"))
+                if (Directory.Exists(libFolder.FullName + "\\utility"))
                 {
                     // Both layout 2 and 3 used!
                     throw new IOException("库不能同时使用 “src” 和 “utility” 文件夹。");
@@ -105,10 +105,18 @@ namespace our_r_er1_make.Compile
             // Save path for later!
             folder = libFolder;
 
+            // The architectures are the comma-separated list on the architectures= line of
+            // library.properties.
+            architectures = new List<string>();
+            foreach (String line in File.ReadAllLines(libFolder.FullName + "\\library.properties"))
+            {
+                String[] kv = line.Split(new char[] { '=' }, 2);
+                if (kv.Length == 2 && kv[0].Trim() == "architectures")
+                    architectures.AddRange(kv[1].Split(',').Select(a => a.Trim()));
+            }
+
             // Not a legacy library.
             isLegacy = false;
-
-            layout = LibraryLayout.FLAT;
         }
 
         /**

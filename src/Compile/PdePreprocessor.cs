@@ -289,10 +289,10 @@ namespace our_r_er1_make.Compile
 
             for (Match m = reg.Match(returned); m.Success; m = m.NextMatch())
             {
-                int a = m.Groups[1].Index;
-                int b = m.Groups[m.Groups.Count - 1].Index;
+                int a = m.Index;
+                int b = m.Length;
                 String compose = composeReplacementString(new StringBuilder(returned.Substring(a, b)));
-                returned.Remove(a, b).Insert(a, compose);
+                returned = returned.Remove(a, b).Insert(a, compose);
             }
 
             return returned.ToString();
@@ -442,7 +442,7 @@ namespace our_r_er1_make.Compile
                 // This is the first character of the program.
                 return true;
             }
-            else if (p[index - 1] == '\\')
+            else if (p[index - 1] == '\\' && (index < 2 || p[index - 2] != '\\'))
             {
                 // Quote is escaped! Means that the string has not begun..
 
@@ -498,10 +498,9 @@ namespace our_r_er1_make.Compile
             }
 
             // 增加行标识
-            string[] rows=program.Substring(0, index).Split(new char[]{'\r','\n'});
-            // The prefix is split on '\r' and '\n' separately, so each CRLF adds an extra empty
-            // entry to rows.
-            程序代码.AppendLine("#line " + (rows.Length-4));
+            string[] rows=program.Substring(0, index).Split(new char[]{'\n'});
+            // One more row than the prefix has line breaks: the line on which the rest begins.
+            程序代码.AppendLine("#line " + rows.Length);
 
             // Add rest of the program!
             程序代码.Append(program.Substring( index));

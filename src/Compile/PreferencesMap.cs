@@ -31,26 +31,32 @@ namespace our_r_er1_make.Compile
             }
 
             StreamReader fileReader = new StreamReader(new FileStream(platformFile, FileMode.Open));
-            String line;
-            while ((line = fileReader.ReadLine()) != null)
+            try
             {
-                line = line.Trim();
-                if (line.Length == 0)
-                    continue;
-                if (line[0] == '#')
-                    continue;
-                // Only the first '=' splits, so a value may itself contain '='; lines without one
-                // are skipped.
-                int equals = line.IndexOf('=');
-                if (equals == -1)
-                    continue;
-                String key = line.Remove(equals).Trim();
-                String value = line.Substring(equals + 1).Trim();
-                // Add throws ArgumentException if a key repeats in the file or matches one of the
-                // fixed keys added below.
-                this.Add(key, value);
+                String line;
+                while ((line = fileReader.ReadLine()) != null)
+                {
+                    line = line.Trim();
+                    if (line.Length == 0)
+                        continue;
+                    if (line[0] == '#')
+                        continue;
+                    // Only the first '=' splits, so a value may itself contain '='; lines without one
+                    // are skipped.
+                    int equals = line.IndexOf('=');
+                    if (equals == -1)
+                        continue;
+                    String key = line.Remove(equals).Trim();
+                    String value = line.Substring(equals + 1).Trim();
+                    // Add throws ArgumentException if a key repeats in the file or matches one of the
+                    // fixed keys added below; the file is closed all the same.
+                    this.Add(key, value);
+                }
             }
-            fileReader.Close();
+            finally
+            {
+                fileReader.Close();
+            }
 
             // Boards and platforms txt
             Add("runtime.ide.path", common.程序所在路径);

@@ -58,6 +58,28 @@ public class PdePreprocessorTests
     {
         Assert.Equal("Robot", new PdePreprocessor().importToLibraryTableget("WIRE.H").库名);
     }
+
+    [Fact]
+    public void 字符串中的括号不影响原型()
+    {
+        Assert.Equal(new[] { "void f();", "int g(int a);" },
+            new PdePreprocessor().Prototypes("void f() { p(\"{\"); }\r\nint g(int a) { return a; }\r\n"));
+    }
+
+    [Fact]
+    public void 写出的程序以line标明原来的行号()
+    {
+        string file = Path.Combine(测试目录.新目录(), "sketch.cpp");
+        PdePreprocessor pre = new PdePreprocessor();
+
+        pre.writePrefix("void setup() {}\r\n");
+        pre.write(file);
+        Assert.Contains("#line 1", File.ReadAllText(file));
+
+        pre.writePrefix("#include <a.h>\r\n#include <b.h>\r\nvoid setup() {}\r\n");
+        pre.write(file);
+        Assert.Contains("#line 3", File.ReadAllText(file));
+    }
 }
 
 /// <summary>-relib: build settings from platform.txt and the compiler command made from them.</summary>
@@ -147,5 +169,20 @@ public class 源文件与库Tests
         Directory.CreateDirectory(Path.Combine(dir, "arch"));
 
         Assert.Throws<IOException>(() => new Library(dir));
+    }
+
+    [Fact]
+    public void 有library_properties和src文件夹的库递归编译src_按architectures判断()
+    {
+        string dir = 测试目录.新目录();
+        测试目录.写(Path.Combine(dir, "library.properties"), "name=Robot\narchitectures=sam, avr\n");
+        Directory.CreateDirectory(Path.Combine(dir, "src"));
+
+        Library lib = new Library(dir);
+
+        Assert.True(lib.useRecursion);
+        Assert.Equal(Path.Combine(new DirectoryInfo(dir).FullName, "src"), lib.库路径());
+        Assert.True(lib.supportsArchitecture("avr"));
+        Assert.False(lib.supportsArchitecture("x86"));
     }
 }
