@@ -241,10 +241,10 @@ binFile
         public static List<SerialName> 获取主机端口()
         {
             // The Ports (COM & LPT) device setup class. Only serial-port devices are examined.
-            Guid uUsb = Guid.Parse("4d36e978-e325-11ce-bfc1-08002be10318");//要小写
-            List<SerialName> l1 = new List<SerialName>();
-            List<SerialName> l2 = new List<SerialName>();
-            List<SerialName> l3 = new List<SerialName>();
+            Guid portsClassGuid = Guid.Parse("4d36e978-e325-11ce-bfc1-08002be10318");//要小写
+            List<SerialName> 大USB正常端口 = new List<SerialName>();
+            List<SerialName> 小USB端口 = new List<SerialName>();
+            List<SerialName> 大USB下载端口 = new List<SerialName>();
             try
             {
                 using (ManagementObjectSearcher Searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity"))
@@ -256,7 +256,7 @@ binFile
                         if (!string.IsNullOrEmpty(classGuidAsString))
                         {
                             Guid classGuid = Guid.Parse(classGuidAsString);
-                            if (uUsb == classGuid)
+                            if (portsClassGuid == classGuid)
                             {
                                 string deviceId = Object.Properties["DeviceID"].Value as string;  // USB\VID_03EB&PID_6124&MI_02\7&1FBD001&0&0002
                                 // Assumes DeviceID contains "VID_" and "PID_"; otherwise Substring
@@ -270,12 +270,12 @@ binFile
                                     if (pid == "003E")
                                     {
                                         string Name = Object.Properties["Name"].Value as string;  //USB 串行设备 (COM7) 
-                                        l1.Add(new SerialName(Name, 端口类型.大USB正常));
+                                        大USB正常端口.Add(new SerialName(Name, 端口类型.大USB正常));
                                     }
                                     else if (pid == "003D")
                                     {
                                         string Name = Object.Properties["Name"].Value as string;  //USB 串行设备 (COM7) 
-                                        l2.Add(new SerialName(Name, 端口类型.小USB));
+                                        小USB端口.Add(new SerialName(Name, 端口类型.小USB));
                                     }
                                 }
                                 if (vid == "03EB")
@@ -283,7 +283,7 @@ binFile
                                     if (pid == "6124")
                                     {
                                         string Name = Object.Properties["Name"].Value as string;  //USB 串行设备 (COM7) 
-                                        l3.Add(new SerialName(Name, 端口类型.大USB下载));
+                                        大USB下载端口.Add(new SerialName(Name, 端口类型.大USB下载));
                                     }
                                 }
                             }
@@ -299,15 +299,15 @@ binFile
             // boards already in download mode, then small ones.
             List<SerialName> list = new List<SerialName>();
 
-            foreach (SerialName ii in l1)
+            foreach (SerialName ii in 大USB正常端口)
             {
                 list.Add(ii);
             }
-            foreach (SerialName ii in l3)
+            foreach (SerialName ii in 大USB下载端口)
             {
                 list.Add(ii);
             }
-            foreach (SerialName ii in l2)
+            foreach (SerialName ii in 小USB端口)
             {
                 list.Add(ii);
             }

@@ -397,7 +397,7 @@ namespace our_r_er1_make
         {
             //用户库文件处理
 
-            string _v = common.程序所在路径 + @"\o";
+            string o目录 = common.程序所在路径 + @"\o";
             try
             {
                 Directory.CreateDirectory(common.temp编译路径);
@@ -409,14 +409,14 @@ namespace our_r_er1_make
                 删除文件(common.temp编译路径 + "\\main.c.d");
                 删除文件(common.temp编译路径 + "\\main.cpp.d");
                 删除文件夹(库路径);
-                删除文件夹(_v);
+                删除文件夹(o目录);
                 //创建库的路径
                 Directory.CreateDirectory(库路径);
                 //创建OUTPUT目录
-                Directory.CreateDirectory(_v);
+                Directory.CreateDirectory(o目录);
 
-                // Compiles into _v. An early return here still runs the finally block that deletes
-                // _v.
+                // Compiles into o目录. An early return here still runs the finally block that deletes
+                // o目录.
                 if (!Compile.Compile.编译程序())
                 {
                     return false;
@@ -424,7 +424,7 @@ namespace our_r_er1_make
                 //复制库文件
                 File.Copy(common.系统库路径 + @"variants\arduino_due_x\libsam_sam3x8e_gcc_rel.a", 库路径 + "OurRobot_lib.a", true);
 
-                string[] fs = Directory.GetFiles(_v, "*.o");
+                string[] fs = Directory.GetFiles(o目录, "*.o");
                 foreach (var f in fs)
                 {
                     string name = Path.GetFileName(f);
@@ -474,9 +474,9 @@ namespace our_r_er1_make
             finally
             {
                 // The scratch output folder is removed on success, on failure and on early return.
-                if (Directory.Exists(_v))
+                if (Directory.Exists(o目录))
                 {
-                    Directory.Delete(_v, true);
+                    Directory.Delete(o目录, true);
                 }
             }
             return true;
