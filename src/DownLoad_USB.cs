@@ -195,8 +195,7 @@ binFile
             }
             if (flag)
             {
-                string resp = "";
-                resp = ss;
+                string resp = ss;
 
                  resp = resp.Replace("Erase flash", "擦除存储器");
                  resp = resp.Replace("done in", "用时");

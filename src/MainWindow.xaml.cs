@@ -442,7 +442,7 @@ namespace our_r_er1_make
                     }
                     else
                     {
-                        if (!exec.Run(common.程序所在路径 + @"\BuildTool\bin\arm-none-eabi-ar.exe", "rcs \"" + common.程序所在路径 + "\\lib\\OurRobot_lib.a\" \"" + f + "\""))
+                        if (!exec.Run(common.程序所在路径 + @"\BuildTool\bin\arm-none-eabi-ar.exe", "rcs \"" + 库路径 + "OurRobot_lib.a\" \"" + f + "\""))
                         {
                             //归档失败
                             return false;
@@ -531,7 +531,7 @@ namespace our_r_er1_make
                 string command = "";
                 string commandline = "";
                 commandline += "-Os -Wl,--gc-sections -mcpu=cortex-m3";
-                commandline += " \"-T" + common.程序所在路径 + "\\lib\\flash.ld\"";
+                commandline += " \"-T" + 库路径 + "flash.ld\"";
                 commandline += " -Wl,-Map,\"" + common.temp编译路径 + "\\m" + "\"";
                 commandline += " -o \"" + common.temp编译路径 + "\\OurRobot.elf\"";
                 commandline += " \"-L" + common.temp编译路径 + "\"";

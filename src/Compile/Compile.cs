@@ -253,9 +253,7 @@ namespace our_r_er1_make.Compile
             if (!is编译成功)
                 return;
 
-             String coreOut = common. 路径字符串拼接(buildPath , "core.a");
-
-            List<string> newObjectFiles = CompileFiles(buildPath, corePath, true, incNew);
+            CompileFiles(buildPath, corePath, true, incNew);
         }
         #endregion
 
@@ -356,7 +354,7 @@ namespace our_r_er1_make.Compile
             int bigCount=0;
             try
             {
-                bigCount = (int)pre.writePrefix(programBuilder.ToString());
+                bigCount = pre.writePrefix(programBuilder.ToString());
             }
             catch 
             {
@@ -447,8 +445,7 @@ namespace our_r_er1_make.Compile
                 Program.w.列表添加文本(sourceFile, Colors.Green);
 
                 // Get command.
-                string[] cmdArray;
-                cmdArray = GetCommandCompilerByRecipe(includeFolders, sourceFile, objectPath, "recipe.c.o.pattern");
+                string[] cmdArray = GetCommandCompilerByRecipe(includeFolders, sourceFile, objectPath, "recipe.c.o.pattern");
                 ExecAsynchronously(cmdArray);
 
                 if (!is编译成功)
@@ -477,9 +474,7 @@ namespace our_r_er1_make.Compile
                 }
 
                 Program.w.列表添加文本(sourceFile, Colors.Green);
-                string[] cmdArray;
-
-                cmdArray = GetCommandCompilerByRecipe(includeFolders, sourceFile, objectPath, "recipe.cpp.o.pattern");
+                string[] cmdArray = GetCommandCompilerByRecipe(includeFolders, sourceFile, objectPath, "recipe.cpp.o.pattern");
                 ExecAsynchronously(cmdArray);
 
                 if (!is编译成功)

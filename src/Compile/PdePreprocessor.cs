@@ -47,7 +47,7 @@ namespace our_r_er1_make.Compile
                     {
                         // The library is the folder that directly holds the header, which for a
                         // nested header is that subfolder.
-                        importToLibraryTable.Add(头文件名, new Library(Path.GetDirectoryName(用户包含的头文件名)));
+                        importToLibraryTable.Add(头文件名, lib);
                     }
                 }
 
@@ -201,7 +201,7 @@ namespace our_r_er1_make.Compile
                     }
                     else
                     {
-                        int unicode = (int)c[i];
+                        int unicode = c[i];
                         c2[index++] = '\\';
                         c2[index++] = 'u';
                         char[] unicodeChars = unicode.ToString("X").ToCharArray();  // hex for adds 0s
@@ -271,7 +271,7 @@ namespace our_r_er1_make.Compile
         public String strip(String @in)
         {
             String is_something = "('.')";
-            // 4.2.1 === match escaped quote
+            // match escaped quote
             is_something += "|('\\\\\"')";
             // any double quoted string 
             is_something += "|(\"(?:[^\"\\\\]|\\\\.)*\")";
@@ -295,7 +295,7 @@ namespace our_r_er1_make.Compile
                 returned = returned.Remove(a, b).Insert(a, compose);
             }
 
-            return returned.ToString();
+            return returned;
         }
 
         /** Function determining how to compose the replacement-string. */
